@@ -1,20 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-public enum Hands
-{
-    Royal_Flush,
-    Straight_Flush,
-    Four_of_a_kind,
-    Full_house,
-    Flush,
-    Straight,
-    Three_of_a_kind,
-    Two_Pair,
-    One_Pair,
-    High_Card
-}
-
 public class HandEvaluator
 {
     static List<Card> selectedCards;

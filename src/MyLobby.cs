@@ -14,8 +14,24 @@ using UnityEngine.Networking.Match;
 public partial class MyLobby : NetworkLobbyManager
 {
 	
+    void Start()
+    {
+        StartMatchMaker();
+        matchMaker.ListMatches(0, 10, string.Empty, true, 0, 0, OnMatchList);
+    }
+
     void Update()
     {
+    }
+
+    void JoinMatch(MatchInfoSnapshot match)
+    {
+        matchMaker.JoinMatch(match.networkId, string.Empty, string.Empty, string.Empty, 0, 0, OnMatchJoined);
+    }
+
+    void CreateMatch()
+    {
+        matchMaker.CreateMatch(matchName, matchSize, true, string.Empty, string.Empty, string.Empty, 0, 0, OnMatchCreate);
     }
 
     /// <summary>

@@ -53,9 +53,10 @@ public class NetworkGlobals : NetworkBehaviour
             {
                 player.SetDeck();
             }
-            RpcUpdateDeck(deck);
+            CallRpcUpdateDeck(deck);
         }
     }
+    public void CallRpcUpdateDeck(Deck d) { SendRpc(nameof(RpcUpdateDeck), d); }
     [ClientRpc]
     public void RpcUpdateDeck(Deck d)
     {
@@ -67,7 +68,7 @@ public class NetworkGlobals : NetworkBehaviour
         }
         Debug.Log("UPDATE DECK");
         deck = d;
-        player.CmdSetDeck();
+        player.CallCmdSetDeck();
     }
 
 

@@ -43,9 +43,9 @@ public class Player : NetworkBehaviour {
             }
             // Sent even when the name came from PlayerPrefs, so the server copy of the name and
             // pin is set on every spawn.
-            CmdChangeName(playerName, PlayerPrefs.GetString("pin"));
+            CallCmdChangeName(playerName, PlayerPrefs.GetString("pin"));
             playerAvatar = PlayerPrefs.GetInt("Avatar");
-            CmdChangeAvatar(playerAvatar);
+            CallCmdChangeAvatar(playerAvatar);
         }
 
         gameObject.name = playerName;
@@ -78,7 +78,7 @@ public class Player : NetworkBehaviour {
                     ng.player = this;
                     Debug.Log(ng);
                     GameObject.Find("Board").GetComponent<Board>().SetUp(ng.deck, false);
-                    CmdGiveDeck();
+                    CallCmdGiveDeck();
                 }
             }
             if (ng != null) {
@@ -106,7 +106,7 @@ public class Player : NetworkBehaviour {
 
     [Command]
     public void CmdGiveDeck() {
-        ng.RpcUpdateDeck(ng.deck);
+        ng.CallRpcUpdateDeck(ng.deck);
     }
 
     [Command]
@@ -120,8 +120,8 @@ public class Player : NetworkBehaviour {
             // Fires once when the round timer runs out: the move log and final score go to every
             // client, and the flag blocks a resend until the timer is back above 20.
             if (ng.time <= 0.01f && !movesUpdated) {
-                RpcPlayerMoves(allMoves, numMoves, ng.deck.identifier);
-                RpcPlayerPoints(points);
+                CallRpcPlayerMoves(allMoves, numMoves, ng.deck.identifier);
+                CallRpcPlayerPoints(points);
                 movesUpdated = true;
             }
             if (movesUpdated && ng.time > 20) {
@@ -144,7 +144,7 @@ public class Player : NetworkBehaviour {
         }
         numMoves = 0;
         points = 0;
-        RpcPlayerPoints(points);
+        CallRpcPlayerPoints(points);
         Debug.Log(playerName + " has a new deck:, " + ng.deck.cards[0].CardName());
         if (playerDeck == null) {
             playerDeck = new Deck();
@@ -184,7 +184,7 @@ public class Player : NetworkBehaviour {
         }
         Hands hand = HandEvaluator.EvaluateHand(selectedCards);
         points += baseAwards[(int)hand];
-        RpcPlayerPoints(points);
+        CallRpcPlayerPoints(points);
         numMoves++;
 
         // Picked cells are refilled from the player's deck in selection order; RpcPlayerMoves
@@ -246,4 +246,13 @@ public class Player : NetworkBehaviour {
 
     }
 
+    // The engine's build step that routes commands and RPCs is not here; these hand them on.
+    public void CallCmdJoinStatus(bool status) { SendCommand(nameof(CmdJoinStatus), status); }
+    public void CallCmdChangeName(string newName, string newPin) { SendCommand(nameof(CmdChangeName), newName, newPin); }
+    public void CallCmdChangeAvatar(int newAvatar) { SendCommand(nameof(CmdChangeAvatar), newAvatar); }
+    public void CallCmdGiveDeck() { SendCommand(nameof(CmdGiveDeck)); }
+    public void CallCmdSetDeck() { SendCommand(nameof(CmdSetDeck)); }
+    public void CallCmdMyMove(Coordinate[] selection) { SendCommand(nameof(CmdMyMove), selection); }
+    public void CallRpcPlayerPoints(int p) { SendRpc(nameof(RpcPlayerPoints), p); }
+    public void CallRpcPlayerMoves(Coordinate[] myMoves, int numMoves, string deckString) { SendRpc(nameof(RpcPlayerMoves), myMoves, numMoves, deckString); }
 }
