@@ -12,6 +12,7 @@ namespace UnityEngine
     public static class Engine
     {
         internal static readonly List<GameObject> objects = new List<GameObject>();
+        internal static readonly List<GameObject> prefabs = new List<GameObject>();
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly HashSet<Object> toDestroy = new HashSet<Object>();
         static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
@@ -30,6 +31,8 @@ namespace UnityEngine
         public static GameObject MakePrefab(GameObject go)
         {
             go.asset = true;
+            objects.Remove(go);
+            prefabs.Add(go);
             return go;
         }
 
@@ -77,6 +80,7 @@ namespace UnityEngine
                 go.destroyed = true;
             }
             objects.Clear();
+            prefabs.Clear();
             coroutines.Clear();
             toDestroy.Clear();
             Time.time = 0;
@@ -359,7 +363,7 @@ namespace UnityEngine
                 {
                     foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
-                        if (f.IsPublic && !f.IsNotSerialized || f.IsDefined(typeof(SerializeField)))
+                        if (f.IsPublic && (f.Attributes & FieldAttributes.NotSerialized) == 0 || f.IsDefined(typeof(SerializeField)))
                         {
                             f.SetValue(pair.Value, Remap(f.GetValue(pair.Key), map));
                         }
