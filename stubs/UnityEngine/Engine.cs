@@ -69,6 +69,7 @@ namespace UnityEngine
             toDestroy.Clear();
             Input.EndFrame();
             FrameEnded?.Invoke();
+            Debug.EndFrame();
         }
 
         /// <summary>Destroys every object and stops everything, for a fresh start.</summary>
@@ -110,6 +111,7 @@ namespace UnityEngine
             {
                 building = false;
             }
+            objects.RemoveAll(g => g.transform.root.gameObject.asset);
             activeScene = new Scene(name);
             foreach (GameObject go in objects.Skip(first).Where(g => g.transform.parent == null).ToList())
             {
@@ -135,8 +137,9 @@ namespace UnityEngine
             }
             b.awoken = true;
             Send(b, "Awake");
-            if (b.isActiveAndEnabled && !b.destroyed)
+            if (b.isActiveAndEnabled && !b.destroyed && !b.live)
             {
+                b.live = true;
                 Send(b, "OnEnable");
             }
         }
@@ -153,8 +156,9 @@ namespace UnityEngine
                 {
                     Awaken(b);
                 }
-                else if (b.enabled && go.activeInHierarchy)
+                else if (b.enabled && go.activeInHierarchy && !b.live)
                 {
+                    b.live = true;
                     Send(b, "OnEnable");
                 }
             }
@@ -175,8 +179,9 @@ namespace UnityEngine
             }
             foreach (Behaviour b in go.components.OfType<Behaviour>().Where(b => b.awoken).ToList())
             {
-                if (b.enabled)
+                if (b.live)
                 {
+                    b.live = false;
                     Send(b, "OnDisable");
                 }
                 StopCoroutines(c => c.owner == b);
@@ -213,8 +218,9 @@ namespace UnityEngine
             {
                 if (c is Behaviour b && b.awoken)
                 {
-                    if (b.isActiveAndEnabled)
+                    if (b.live)
                     {
+                        b.live = false;
                         Send(b, "OnDisable");
                     }
                     Send(b, "OnDestroy");
@@ -363,7 +369,7 @@ namespace UnityEngine
                 {
                     foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
-                        if (f.IsPublic && (f.Attributes & FieldAttributes.NotSerialized) == 0 || f.IsDefined(typeof(SerializeField)))
+                        if (f.IsPublic || f.IsDefined(typeof(SerializeField)))
                         {
                             f.SetValue(pair.Value, Remap(f.GetValue(pair.Key), map));
                         }
@@ -453,32 +459,42 @@ namespace UnityEngine
 
     public static class Debug
     {
-        static string last;
-        static int repeats;
+        static HashSet<string> lastFrame = new HashSet<string>(), thisFrame = new HashSet<string>();
+        static readonly Dictionary<string, int> repeats = new Dictionary<string, int>();
         static readonly object gate = new object();
 
         public static void Log(object message) { Write(message == null ? "Null" : message.ToString()); }
         public static void LogWarning(object message) { Write("Warning: " + message); }
         public static void LogError(object message) { Write("Error: " + message); }
-        public static void LogException(Exception e) { Write(e.GetType().Name + ": " + e.Message + " at " + e.StackTrace?.Split('\n')[0].Trim()); }
+        public static void LogException(Exception e) { Write(e.GetType().Name + ": " + e.Message + " " + e.StackTrace?.Split('\n')[0].Trim()); }
 
-        /// <summary>Prints a line; the same line again and again is printed once, then with its count.</summary>
+        /// <summary>Prints a line; a line that the frame before printed too is counted instead, and the
+        /// count is printed once it stops.</summary>
         static void Write(string line)
         {
             lock (gate)
             {
-                if (line == last)
+                thisFrame.Add(line);
+                if (lastFrame.Contains(line))
                 {
-                    repeats++;
+                    repeats[line] = repeats.GetValueOrDefault(line) + 1;
                     return;
                 }
-                if (repeats > 0)
-                {
-                    Console.WriteLine("  (the line above " + repeats + " more times)");
-                }
-                last = line;
-                repeats = 0;
                 Console.WriteLine(line);
+            }
+        }
+
+        internal static void EndFrame()
+        {
+            lock (gate)
+            {
+                foreach (string line in repeats.Keys.Where(l => !thisFrame.Contains(l)).ToList())
+                {
+                    Console.WriteLine("(" + repeats[line] + " more times: " + line + ")");
+                    repeats.Remove(line);
+                }
+                lastFrame = thisFrame;
+                thisFrame = new HashSet<string>();
             }
         }
     }

@@ -145,7 +145,7 @@ namespace UnityEngine
     public class Behaviour : Component
     {
         [SerializeField] bool isEnabled = true;
-        internal bool awoken, started;
+        internal bool awoken, started, live;
 
         public bool enabled
         {
@@ -157,8 +157,9 @@ namespace UnityEngine
                     return;
                 }
                 isEnabled = value;
-                if (awoken && gameObject.activeInHierarchy)
+                if (awoken && gameObject.activeInHierarchy && live != value)
                 {
+                    live = value;
                     Engine.Send(this, value ? "OnEnable" : "OnDisable");
                 }
             }

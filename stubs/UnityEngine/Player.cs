@@ -130,6 +130,13 @@ namespace UnityEngine
             }
             return sprite as T;
         }
+
+        /// <summary>Every object of the type, active or not (prefabs too).</summary>
+        public static T[] FindObjectsOfTypeAll<T>() where T : Object
+        {
+            IEnumerable<GameObject> all = Engine.objects.Concat(Engine.prefabs);
+            return all.Cast<Object>().Concat(all.SelectMany(g => g.components)).OfType<T>().ToArray();
+        }
     }
 
     public class AudioClip : Object
