@@ -79,6 +79,7 @@ namespace UnityEngine
             foreach (GameObject go in objects.ToList())
             {
                 go.destroyed = true;
+                go.components.ForEach(c => c.destroyed = true);
             }
             objects.Clear();
             prefabs.Clear();

@@ -1,8 +1,11 @@
-// Stand-in for the Unity engine: the high-level networking (NetworkManager, NetworkBehaviour,
-// SyncVars, commands and RPCs) over TCP on loopback, and the reader and writer of its messages.
+// Stand-in for the Unity engine: the networking attributes, the reader and writer of messages,
+// connections, the client and NetworkBehaviour. NetworkManager.cs runs the roles.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 
 namespace UnityEngine.Networking
@@ -65,15 +68,59 @@ namespace UnityEngine.Networking
         }
     }
 
+    /// <summary>One end of a TCP link (none for a host's own client). Messages wait for the frame's
+    /// end and go as one frame: int32 length, then the message count and each message with its size.</summary>
     public class NetworkConnection
     {
         public int connectionId;
+        internal TcpClient tcp;
+        internal int playerId;
+        readonly List<byte[]> pending = new List<byte[]>();
+
+        internal void Send(byte[] message)
+        {
+            if (tcp != null)
+            {
+                pending.Add(message);
+            }
+        }
+        internal void Close() { tcp?.Close(); }
+
+        internal void Flush()
+        {
+            if (pending.Count == 0)
+            {
+                return;
+            }
+            NetworkWriter batch = new NetworkWriter(), frame = new NetworkWriter();
+            batch.Write(pending.Count);
+            pending.ForEach(batch.Write);
+            pending.Clear();
+            frame.Write(batch.ToArray());
+            try
+            {
+                tcp.GetStream().Write(frame.ToArray());
+            }
+            catch (Exception)
+            {
+                // The reading thread reports the lost link.
+            }
+        }
     }
 
     public class NetworkClient
     {
         public bool isConnected;
-        public void Shutdown() { }
+        internal NetworkManager manager;
+        internal NetworkConnection conn = new NetworkConnection();
+        internal bool shut;
+
+        public void Shutdown()
+        {
+            shut = true;
+            isConnected = false;
+            conn.Close();
+        }
     }
 
     public class NetworkBehaviour : MonoBehaviour
@@ -81,74 +128,49 @@ namespace UnityEngine.Networking
         public bool isServer { get; internal set; }
         public bool isClient { get; internal set; }
         public bool isLocalPlayer { get; internal set; }
+        internal int netId;
+        internal bool spawned;
 
         /// <summary>Runs a [Command] on the server's copy of this object.</summary>
-        protected void SendCommand(string name, params object[] args) { }
+        protected void SendCommand(string name, params object[] args) { NetworkManager.SendCommand(this, name, args); }
 
         /// <summary>Runs a [ClientRpc] on every client's copy of this object.</summary>
-        protected void SendRpc(string name, params object[] args) { }
-    }
+        protected void SendRpc(string name, params object[] args) { NetworkManager.SendRpc(this, name, args); }
 
-    public class NetworkManager : MonoBehaviour
-    {
-        public static NetworkManager singleton;
-        public int networkPort = 7777;
-        public string networkAddress = "localhost";
-        public GameObject playerPrefab;
-        public NetworkClient client;
-        public string matchName = "default";
-        public uint matchSize = 4;
-        public UnityEngine.Networking.Match.NetworkMatch matchMaker;
+        static Type generated;
 
-        public NetworkClient StartHost() { return client; }
-        public bool StartServer() { return true; }
-        public NetworkClient StartClient() { return client; }
-        public void StopHost() { }
-        public void StopServer() { }
-        public void StopClient() { }
-        public void StartMatchMaker() { }
+        /// <summary>The game's own writer or reader of a type, e.g. _WriteDeck_None, _ReadArrayCoordinate_None.</summary>
+        static MethodInfo Generated(string verb, Type t)
+        {
+            generated ??= AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType("Unity.GeneratedNetworkCode")).First(g => g != null);
+            return generated.GetMethod("_" + verb + (t.IsArray ? "Array" + t.GetElementType().Name : t.Name) + "_None");
+        }
 
-        public virtual void OnStartServer() { }
-        public virtual void OnStopServer() { }
-        public virtual void OnClientConnect(NetworkConnection conn) { }
-        public virtual void OnClientDisconnect(NetworkConnection conn) { }
-        public virtual void OnClientError(NetworkConnection conn, int errorCode) { }
-        public virtual void OnMatchCreate(bool success, string extendedInfo, UnityEngine.Networking.Match.MatchInfo matchInfo) { }
-        public virtual void OnMatchJoined(bool success, string extendedInfo, UnityEngine.Networking.Match.MatchInfo matchInfo) { }
-        public virtual void OnMatchList(bool success, string extendedInfo, List<UnityEngine.Networking.Match.MatchInfoSnapshot> matchList) { }
-    }
+        /// <summary>int, uint, float, bool and string by the writer, any other type by the game's own code.</summary>
+        internal static void WriteValue(NetworkWriter w, Type t, object v)
+        {
+            switch (Type.GetTypeCode(t))
+            {
+                case TypeCode.Int32: w.Write((int)v); break;
+                case TypeCode.UInt32: w.Write((uint)v); break;
+                case TypeCode.Single: w.Write((float)v); break;
+                case TypeCode.Boolean: w.Write((bool)v); break;
+                case TypeCode.String: w.Write((string)v); break;
+                default: Generated("Write", t).Invoke(null, new[] { w, v }); break;
+            }
+        }
 
-    public class NetworkLobbyManager : NetworkManager { }
-}
-
-namespace UnityEngine.Networking.Types
-{
-    public enum NetworkID : ulong { Invalid = ulong.MaxValue }
-}
-
-namespace UnityEngine.Networking.Match
-{
-    using UnityEngine.Networking.Types;
-
-    public class MatchInfo
-    {
-        public string address;
-        public int port;
-        public NetworkID networkId;
-    }
-
-    public class MatchInfoSnapshot
-    {
-        public NetworkID networkId;
-        public string name;
-    }
-
-    public class NetworkMatch : MonoBehaviour
-    {
-        public delegate void DataResponseDelegate<T>(bool success, string extendedInfo, T responseData);
-
-        public void ListMatches(int startPageNumber, int resultPageSize, string matchNameFilter, bool filterOutPrivateMatchesFromResults, int eloScoreTarget, int requestDomain, DataResponseDelegate<List<MatchInfoSnapshot>> callback) { }
-        public void CreateMatch(string matchName, uint matchSize, bool matchAdvertise, string matchPassword, string publicClientAddress, string privateClientAddress, int eloScoreForMatch, int requestDomain, DataResponseDelegate<MatchInfo> callback) { }
-        public void JoinMatch(NetworkID netId, string matchPassword, string publicClientAddress, string privateClientAddress, int eloScoreForClient, int requestDomain, DataResponseDelegate<MatchInfo> callback) { }
+        internal static object ReadValue(NetworkReader r, Type t)
+        {
+            switch (Type.GetTypeCode(t))
+            {
+                case TypeCode.Int32: return r.ReadInt32();
+                case TypeCode.UInt32: return r.ReadUInt32();
+                case TypeCode.Single: return r.ReadSingle();
+                case TypeCode.Boolean: return r.ReadBoolean();
+                case TypeCode.String: return r.ReadString();
+                default: return Generated("Read", t).Invoke(null, new object[] { r });
+            }
+        }
     }
 }

@@ -148,11 +148,12 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         public AudioClip clip;
-        public float volume = 1f;
+        [SerializeField] float level = 1f;
         public bool loop;
         bool playing;
         float startTime;
 
+        public float volume { get { return level; } set { level = Mathf.Clamp01(value); } }
         public bool isPlaying { get { return playing && clip != null && (loop || Time.time - startTime < clip.length); } }
         public float time { get { return isPlaying ? (Time.time - startTime) % clip.length : 0f; } }
 
