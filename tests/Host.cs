@@ -48,6 +48,11 @@ static class Host
     {
         foreach (string line in lines)
         {
+            if (line.StartsWith("wait "))
+            {
+                Seconds(float.Parse(line.Substring(5)));
+                continue;
+            }
             Program.Run(line);
             Program.Frame();
         }
