@@ -118,10 +118,11 @@ static class Host
         return port;
     }
 
-    /// <summary>The dedicated server as a process of the example, ten times faster than real time.</summary>
-    public static Process Server()
+    /// <summary>The example as a process: the dedicated server (ten times faster than real time, back
+    /// once it listens), or another client that types the given commands.</summary>
+    public static Process Example(string args, params string[] commands)
     {
-        ProcessStartInfo info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "example.dll") + "\" --server --fps 600")
+        ProcessStartInfo info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "example.dll") + "\" " + args)
         {
             RedirectStandardInput = true,
             RedirectStandardOutput = true,
@@ -130,6 +131,22 @@ static class Host
         Process p = Process.Start(info);
         p.OutputDataReceived += (s, e) => { };
         p.BeginOutputReadLine();
+        foreach (string command in commands)
+        {
+            p.StandardInput.WriteLine(command);
+        }
+        for (int i = 0; i < 100 && args.Contains("--server"); i++)
+        {
+            try
+            {
+                new TcpClient("127.0.0.1", 7777).Close();
+                return p;
+            }
+            catch (SocketException)
+            {
+                Thread.Sleep(100);
+            }
+        }
         Thread.Sleep(1500);
         return p;
     }
