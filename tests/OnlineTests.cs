@@ -22,23 +22,19 @@ public class OnlineTests : IDisposable
     static Player Me() { return Board().player; }
     static NetworkGlobals Ng() { return Board().ng; }
 
-    /// <summary>Connects and joins the round (the join button, where the first-join window shows);
-    /// returns that window's text.</summary>
-    static string Join()
+    /// <summary>Connects and joins the round (the join button, where the first-join window shows).</summary>
+    static void Join()
     {
         Host.Run("click MainMenu PlayOnline");
         Assert.Equal("Connecting...", Host.Text("ConnectionLabel"));
-        string firstJoin = null;
         Host.Until(() =>
         {
-            if (firstJoin == null && Host.Open("FirstJoinWindow") && Host.Text("FirstJoinLabel") != "")
+            if (Host.Open("FirstJoinWindow") && Host.Text("FirstJoinLabel") != "")
             {
-                firstJoin = Host.Text("FirstJoinLabel");
                 Program.Run("click FirstJoinWindow joinClick");
             }
             return Me() != null && Me().joinedRound && Ng().time > 0 && !Host.Open("FirstJoinWindow") && Board().deck == Ng().deck;
         });
-        return firstJoin;
     }
 
     static void AssertDealt(Deck deck)
@@ -113,13 +109,20 @@ public class OnlineTests : IDisposable
     }
 
     [Fact]
-    public void LostServerShowsItAndConnectsAgain()
+    public void FirstJoinWaitsForTheRoundAndALostServerIsConnectedAgain()
     {
+        server.Kill();
+        server.WaitForExit();
+        server = Host.Example("--server");
         Host.Start("MainMenu");
-        Assert.StartsWith("Get ready!\n\nNext round starts in:", Join());
+        Host.Run("click MainMenu PlayOnline");
+        Host.Until(() => Host.Open("FirstJoinWindow") && Host.Text("FirstJoinLabel") != "");
+        Assert.Matches("^Get ready!\n\nNext round starts in:\n(2[0-9]|30) seconds$", Host.Text("FirstJoinLabel"));
+        Assert.False(Host.Open("FirstJoinButton"));
+
         server.Kill();
         Host.Until(() => Host.Text("ConnectionLabel") == "Connection lost!" && Host.Open("ConnectionWindow"));
-        server = Host.Example("--server --fps 600");
+        server = Host.Example("--server");
         Host.Until(() => !Host.Open("ConnectionWindow") && Me() != null && Me().isLocalPlayer);
     }
 }
