@@ -24,10 +24,11 @@ static class Host
     /// <summary>What the game printed since the last Start.</summary>
     public static string Log { get { lock (log) { return log.ToString(); } } }
 
-    /// <summary>Loads the scene fresh; prefs is the PlayerPrefs file's JSON, or null to keep the last file.</summary>
-    public static void Start(string scene, string prefs = "{}")
+    /// <summary>Loads the scene fresh; prefs is the PlayerPrefs file's JSON, or null to keep the last
+    /// file; without web the game server's address has nothing listening.</summary>
+    public static void Start(string scene, string prefs = "{}", bool web = true)
     {
-        Environment.SetEnvironmentVariable("UNITY_WEB_BASE", "http://127.0.0.1:" + webPort);
+        Environment.SetEnvironmentVariable("UNITY_WEB_BASE", "http://127.0.0.1:" + (web ? webPort : 1));
         Environment.SetEnvironmentVariable("UNITY_NETWORK_ADDRESS", "127.0.0.1");
         if (prefs != null)
         {

@@ -130,9 +130,11 @@ public class OnlineTests : IDisposable
 public class OfflineTests
 {
     [Fact]
-    public void NoServerFailsAfterElevenTriesAndReturnsToTheMenu()
+    public void NoServersLoginFailsThenElevenTriesAndBackToTheMenu()
     {
-        Host.Start("MainMenu");
+        Host.Start("MainMenu", "{}", false);
+        Host.Until(() => Host.Log.Contains("Cannot connect to destination host"));
+        Assert.Equal("", PlayerPrefs.GetString("name"));
         Host.Run("click MainMenu PlayOnline");
         Assert.Equal("Connecting...", Host.Text("ConnectionLabel"));
         Host.Until(() => Host.Text("ConnectionLabel").StartsWith("Connection failed."));
