@@ -103,6 +103,7 @@ public class GameTests
         NetworkMatch matches = lobby.matchMaker;
         MatchInfoSnapshot created = null;
         matches.ListMatches(0, 10, "", true, 0, 0, (ok, info, list) => created = list.Single());
+        Assert.Equal("default", created.name);
         Assert.NotNull(lobby.client);
         Assert.True(lobby.client.isConnected);
 

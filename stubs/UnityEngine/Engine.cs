@@ -355,9 +355,9 @@ namespace UnityEngine
 
         /// <summary>Instantiate: copies the hierarchy, its components and their serialized fields, with
         /// references inside the copied hierarchy pointing at the copy.</summary>
-        internal static T Clone<T>(T original, Transform parent, bool keepName) where T : Object
+        internal static T Clone<T>(T original, Transform parent) where T : Object
         {
-            GameObject source = original as GameObject ?? (original as Component).gameObject;
+            GameObject source = Object.GameObjectOf(original);
             Dictionary<Object, Object> map = new Dictionary<Object, Object>();
             bool wasBuilding = building;
             building = true;

@@ -28,24 +28,26 @@ namespace UnityEngine
         public static T Instantiate<T>(T original) where T : Object { return Instantiate(original, null); }
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
-            T clone = Engine.Clone(original, null, false);
-            GameObject go = clone as GameObject ?? (clone as Component).gameObject;
+            T clone = Engine.Clone(original, null);
+            GameObject go = GameObjectOf(clone);
             go.transform.position = position;
             Engine.Activate(go);
             return clone;
         }
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
-            T clone = Engine.Clone(original, parent, false);
-            Engine.Activate(clone as GameObject ?? (clone as Component).gameObject);
+            T clone = Engine.Clone(original, parent);
+            Engine.Activate(GameObjectOf(clone));
             return clone;
         }
+
+        /// <summary>The object itself, or the one a component is on.</summary>
+        internal static GameObject GameObjectOf(Object obj) { return obj as GameObject ?? (obj as Component).gameObject; }
 
         public static void Destroy(Object obj) { Engine.Destroy(obj); }
         public static void DontDestroyOnLoad(Object obj)
         {
-            GameObject go = obj as GameObject ?? (obj as Component).gameObject;
-            go.transform.root.gameObject.persistent = true;
+            GameObjectOf(obj).transform.root.gameObject.persistent = true;
         }
         public static T FindObjectOfType<T>() where T : Object { return FindObjectsOfType<T>().FirstOrDefault(); }
         public static T[] FindObjectsOfType<T>() where T : Object
