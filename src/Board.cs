@@ -500,18 +500,24 @@ public class Board : MonoBehaviour
             st.safe = false;
             st.mark = false;
         }
+        // Every path of five is searched from its ends first, so a card in its middle is marked
+        // safe before any card is cleared.
+        for (int x=0; x < width; x++)
+        {
+            for (int y=0; y <height; y++)
+            {
+                checkBlock(0, x, y);
+            }
+        }
         bool empty = true;
         for (int x=0; x < width; x++)
         {
             for (int y=0; y <height; y++)
             {
-                // Tiles already marked safe by an earlier search are skipped.
+                // Tiles that no path of five reaches are cleared.
                 if (!allTiles[x,y].safe)
                 {
-                    if (!checkBlock(0, x, y))
-                    {
-                        allTiles[x, y].SetCard(null);
-                    }
+                    allTiles[x, y].SetCard(null);
                 }
                 if (allTiles[x,y].card!=null)
                 {
@@ -544,9 +550,9 @@ public class Board : MonoBehaviour
     }
 
     /// <summary>
-    /// Depth-first search for a path of five distinct touching cards starting at x,y. mark blocks
-    /// revisits on the current path and is cleared on the way back; each tile on a found path is
-    /// marked safe.
+    /// Depth-first search for every path of five distinct touching cards starting at x,y. mark
+    /// blocks revisits on the current path and is cleared on the way back; each tile on a found
+    /// path is marked safe.
     /// </summary>
     public bool checkBlock(int count, int x, int y)
     {
@@ -573,32 +579,29 @@ public class Board : MonoBehaviour
         }
 
 
+        bool found = false;
         if (checkBlock(count, x-1,y))
         {
             allTiles[x, y].safe = true;
-            allTiles[x, y].mark = false;
-            return true;
+            found = true;
         }
         if (checkBlock(count, x,y-1))
         {
             allTiles[x, y].safe = true;
-            allTiles[x, y].mark = false;
-            return true;
+            found = true;
         }
         if (checkBlock(count, x+1,y))
         {
-            allTiles[x, y].mark = false;
             allTiles[x, y].safe = true;
-            return true;
+            found = true;
         }
         if (checkBlock(count, x,y+1))
         {
-            allTiles[x, y].mark = false;
             allTiles[x, y].safe = true;
-            return true;
+            found = true;
         }
         allTiles[x, y].mark = false;
-        return false;
+        return found;
     }
 
     public void ShowCheatSheet()

@@ -73,6 +73,28 @@ public class GameTests
     }
 
     [Fact]
+    public void CardsThatCanStillMakeAHandStayAndTheOthersAreCleared()
+    {
+        StartTutorial();
+        while (Board().deck.NextCard() != null)
+        {
+        }
+        // A path of five whose middle card, 0,1, is looked at before both of its ends.
+        string[] kept = { "1,0", "0,0", "0,1", "0,2", "1,2" };
+        foreach (BackgroundTile t in Board().allTiles)
+        {
+            if (t.y < 4 && t.x + "," + t.y != "4,0" && !kept.Contains(t.x + "," + t.y))
+            {
+                t.SetCard(null);
+            }
+        }
+        Host.Run("drag 0,4 1,4 2,4 3,4 4,4");
+        Assert.All(kept, k => Assert.NotNull(Card(k[0] - '0', k[2] - '0')));
+        Assert.Null(Card(4, 0));
+        Assert.False(Host.Open("ClearedBoardText"));
+    }
+
+    [Fact]
     public void CheatSheetClosesOnEscapeThenEscapeQuitsAndStopsTheHost()
     {
         StartTutorial();
