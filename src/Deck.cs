@@ -85,13 +85,14 @@ public class Deck
         {
             
             Card temp = cards[n];
-            // The upper bound of Random.Range for ints is exclusive, so 0 to 50.
-            int r = Random.Range(0, 51);
+            // The upper bound of Random.Range for ints is exclusive, so n to 51.
+            int r = Random.Range(n, 52);
             cards[n] = cards[r];
             cards[r] = temp;
 
 
         }
+        identifier = string.Empty;
         for (int i=0; i < 52; i++)
         {
             // The identifier is the first letter of each suit plus the card value, for all 52

@@ -38,6 +38,12 @@ public class RulesTests
         Deck rebuilt = new Deck(shuffled.identifier);
         Assert.Equal(shuffled.cards.Select(c => c.CardName()), rebuilt.cards.Select(c => c.CardName()));
         Assert.Equal(52, shuffled.cards.Select(c => c.CardName()).Distinct().Count());
+
+        // Shuffled again, the identifier names the new order alone.
+        shuffled.Shuffle();
+        Assert.Equal(shuffled.cards.Select(c => c.CardName()), new Deck(shuffled.identifier).cards.Select(c => c.CardName()));
+        // The last card of the ordered deck can stay last.
+        Assert.Contains(Enumerable.Range(0, 1000), i => new Deck(true).cards[51].CardName() == "Spades 13");
     }
 
     [Fact]
