@@ -72,12 +72,11 @@ public class AvatarGrid : MonoBehaviour
             
             AvatarBtn ab = a.GetComponent<AvatarBtn>();
             string[] avatarIndexes = unlocked.Split(',');
-            // IndexOf gives -1 when the avatar is not listed, which is still at or below any level
-            // of zero or more.
+            // IndexOf gives -1 when the avatar is not listed, which stays locked.
             var results = System.Array.IndexOf(avatarIndexes, currentIndex.ToString());
-            // Only a stored list longer than 50 characters unlocks by position; otherwise avatar 0
-            // is the only one unlocked.
-            if (unlocked.Length > 50 && results <= myLevel)
+            // A stored list longer than 50 characters unlocks by position; otherwise the avatars up
+            // to the level are unlocked in their own order.
+            if (unlocked.Length > 50 ? results >= 0 && results <= myLevel : currentIndex <= myLevel)
             {
                 unlock = true;
             }

@@ -12,6 +12,7 @@ public class MusicManager : UnityEngine.MonoBehaviour
     private AudioSource mysource;
     private AudioClip waitClip;
     private AudioClip fadeoutClip;
+    private Coroutine fading;
 
     public static MusicManager instance;
     // Use this for initialization
@@ -34,8 +35,10 @@ public class MusicManager : UnityEngine.MonoBehaviour
     public static void Play(AudioSource source, bool wait, bool fade, bool loop)
     {
         // Only the clip of the passed source is used; playback always happens on this object's own
-        // AudioSource.
-        instance.StartCoroutine(instance.Fade(instance.mysource, source.clip, wait, fade, loop));
+        // AudioSource. A newer change takes over from a fade that is still running.
+        if (instance.fading != null)
+            instance.StopCoroutine(instance.fading);
+        instance.fading = instance.StartCoroutine(instance.Fade(instance.mysource, source.clip, wait, fade, loop));
     }
 
     public static void FadeOutMusic()

@@ -111,11 +111,15 @@ public class WelcomeMessage : MonoBehaviour {
             if (www.text != string.Empty&&www.text != PlayerPrefs.GetString("msg"))
             {
                 // The first line is the title; the body starts two characters after the newline,
-                // which assumes a CRLF line ending or a blank line. A text with no newline makes
-                // Substring throw.
+                // which assumes a blank line. A text with no newline is all title, and the body is
+                // empty when nothing follows.
                 int titleEnd = www.text.IndexOf("\n", 0);
+                if (titleEnd < 0)
+                {
+                    titleEnd = www.text.Length;
+                }
                 title.text = www.text.Substring(0, titleEnd);
-                msg.text = www.text.Substring(titleEnd + 2);
+                msg.text = www.text.Substring(Mathf.Min(titleEnd + 2, www.text.Length));
                 MessagePanel.SetActive(true);
                 PlayerPrefs.SetString("msg", www.text);
             }

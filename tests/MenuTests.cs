@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -124,6 +125,39 @@ public class MenuTests
     }
 
     [Fact]
+    public void WithoutAnOrderAvatarsUnlockUpToTheLevelAndUnlistedOnesStayLocked()
+    {
+        foreach (string order in new[] { "", string.Join(",", Enumerable.Range(0, 29)) })
+        {
+            Host.Start("MainMenu", "{\"Level\":3,\"Unlocked\":\"" + order + "\"}", false);
+            Host.Run("click MainMenu OpenWindow SettingsWindow", "click SettingsWindow openAvatarSelection");
+            Assert.Equal(new[] { 0, 1, 2, 3 }, Object.FindObjectsOfType<AvatarBtn>().Where(b => b.myButton.interactable).Select(b => b.index).OrderBy(i => i));
+        }
+    }
+
+    [Fact]
+    public void MessageWithoutABodyShowsItsTitle()
+    {
+        string file = Path.Combine(System.AppContext.BaseDirectory, "message.txt");
+        string message = File.ReadAllText(file);
+        try
+        {
+            foreach (string text in new[] { "Just a title", "Title\n" })
+            {
+                File.WriteAllText(file, text);
+                Host.Start("MainMenu");
+                Host.Until(() => Host.Open("MessagePanel"));
+                Assert.Equal(text.Trim(), Host.Text("MessageTitle"));
+                Assert.Equal("", Host.Text("MessageText"));
+            }
+        }
+        finally
+        {
+            File.WriteAllText(file, message);
+        }
+    }
+
+    [Fact]
     public void StatsShowLevelXpAndTheWeeklyList()
     {
         Host.Start("MainMenu");
@@ -185,6 +219,14 @@ public class MenuTests
         Assert.InRange(music.volume, 0.1f, 0.9f);
         Host.Seconds(1);
         Assert.Null(music.clip);
+
+        // A change while another still fades takes over from it.
+        MusicManager.Play(first, false, true, true);
+        Host.Seconds(0.5f);
+        MusicManager.Play(next, false, true, true);
+        Host.Seconds(3);
+        Assert.Equal("Next", music.clip.name);
+        Assert.Equal(1f, music.volume);
     }
 
     [Fact]
