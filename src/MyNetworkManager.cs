@@ -152,7 +152,11 @@ public class MyNetworkManager : NetworkManager
         // Assumes the board and its label were found; without them this line throws.
         connectionLabel.text = "Connection lost!";
         Debug.Log("Connection Lost!");
-        StartCoroutine(AttemptReconnect());
+        // Like an error, a disconnect while a reconnect loop runs starts no other loop.
+        if (!reconnectTry)
+        {
+            StartCoroutine(AttemptReconnect());
+        }
     }
 
 

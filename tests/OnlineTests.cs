@@ -137,6 +137,8 @@ public class OfflineTests
         Assert.Equal("", PlayerPrefs.GetString("name"));
         Host.Run("click MainMenu PlayOnline");
         Assert.Equal("Connecting...", Host.Text("ConnectionLabel"));
+        // A disconnect while the tries run starts no more of them.
+        NetworkManager.singleton.OnClientDisconnect(null);
         Host.Until(() => Host.Text("ConnectionLabel").StartsWith("Connection failed."));
         Assert.Equal(11, Host.Log.Split("Attempting Reconnect").Length - 1);
         Host.Until(() => SceneManager.GetActiveScene().name == "MainMenu");
