@@ -78,7 +78,7 @@ public class BackgroundTile : MonoBehaviour
     {
         sr.color = Color.white;
         selected = false;
-        StopCoroutine(ScaleOverTime(0.2f, 1.1f));
+        StopAllCoroutines();
         // Moves the scale back to 1.0 over 0.2 seconds.
         StartCoroutine(ScaleOverTime(0.2f, 1.0f));
     }

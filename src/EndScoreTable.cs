@@ -443,8 +443,9 @@ public class EndScoreTable : MonoBehaviour
     }
 
     /// <summary>
-    /// Each line of the weekly file is split on '/'. Field 0 is the place, 2 the score, 1 the name,
-    /// and 6 the avatar index, which falls back to 0 if it cannot be parsed.
+    /// Each line of the weekly file is split on '/', and lines with fewer than 7 fields are skipped.
+    /// Field 0 is the place, 2 the score, 1 the name, and 6 the avatar index, which falls back to 0
+    /// if it cannot be parsed or has no avatar.
     /// </summary>
     private IEnumerator LoadResults()
     {
@@ -459,6 +460,8 @@ public class EndScoreTable : MonoBehaviour
             foreach (string entry in entries)
             {
                 string[] vals = entry.Split('/');
+                if (vals.Length < 7)
+                    continue;
 
                 GameObject listitem = Instantiate(listItemPrefab);
                 listitem.transform.GetChild(0).GetComponent<Text>().text = vals[0];
@@ -466,6 +469,8 @@ public class EndScoreTable : MonoBehaviour
                 listitem.transform.GetChild(2).GetComponent<Text>().text = vals[1];
                 int avatarID = 0;
                 int.TryParse(vals[6], out avatarID);
+                if (avatarID < 0 || avatarID >= avatars.Length)
+                    avatarID = 0;
                 listitem.transform.GetChild(3).GetComponent<Image>().sprite = avatars[avatarID];
 
                 listitem.transform.SetParent(weeklyScrollView, false);

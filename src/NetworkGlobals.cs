@@ -61,8 +61,8 @@ public class NetworkGlobals : NetworkBehaviour
     public void RpcUpdateDeck(Deck d)
     {
         // Skips a deck the client already holds, matched by identifier, so the same deck is not
-        // applied twice.
-        if (deck != null && d.identifier == deck.identifier)
+        // applied twice; before the local player is set, it asks for the deck again when it starts.
+        if (player == null || deck != null && d.identifier == deck.identifier)
         {
             return;
         }

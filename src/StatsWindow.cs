@@ -82,9 +82,10 @@ public class StatsWindow : MonoBehaviour {
                 newEntry.transform.GetChild(1).GetComponent<Text>().text = fields[2];
                 newEntry.transform.GetChild(2).GetComponent<Text>().text = fields[1];
                 int avatarNum = 0;
-                // An unparsable avatar falls back to 0, but a number outside the avatars array
-                // would throw.
+                // An unparsable avatar, or a number outside the avatars array, falls back to 0.
                 int.TryParse(fields[6],out avatarNum);
+                if (avatarNum < 0 || avatarNum >= avatars.Length)
+                    avatarNum = 0;
                 newEntry.transform.GetChild(3).GetComponent<Image>().sprite = avatars[avatarNum];
                 newEntry.transform.SetParent(weeklyScrollView, false);
             }

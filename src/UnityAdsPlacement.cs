@@ -33,11 +33,14 @@ public class UnityAdsPlacement : MonoBehaviour
         ad = Monetization.GetPlacementContent(placementId) as ShowAdPlacementContent;
         if (ad != null)
         {
+            adShowing = true;
             ad.Show(HandleShowResult);
         }
-        // adShowing is set even when the content is not a ShowAdPlacementContent, and then no
-        // result callback ever clears it.
-        adShowing = true;
+        else
+        {
+            // Content that is not an ad counts as an ad that failed to show.
+            HandleShowResult(ShowResult.Failed);
+        }
     }
 
     void HandleShowResult(ShowResult result)
