@@ -445,7 +445,7 @@ public class EndScoreTable : MonoBehaviour
     /// <summary>
     /// Each line of the weekly file is split on '/', and lines with fewer than 7 fields are skipped.
     /// Field 0 is the place, 2 the score, 1 the name, and 6 the avatar index, which falls back to 0
-    /// if it cannot be parsed or has no avatar.
+    /// if it cannot be parsed or is outside the avatars array.
     /// </summary>
     private IEnumerator LoadResults()
     {

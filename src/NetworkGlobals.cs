@@ -61,7 +61,8 @@ public class NetworkGlobals : NetworkBehaviour
     public void RpcUpdateDeck(Deck d)
     {
         // Skips a deck the client already holds, matched by identifier, so the same deck is not
-        // applied twice; before the local player is set, it asks for the deck again when it starts.
+        // applied twice. One that comes before the local player is set is skipped too: that player
+        // asks for the deck (CmdGiveDeck) when it starts.
         if (player == null || deck != null && d.identifier == deck.identifier)
         {
             return;
