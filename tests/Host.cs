@@ -120,7 +120,8 @@ static class Host
     }
 
     /// <summary>The example as a process: the dedicated server (ten times faster than real time, back
-    /// once it listens), or another client that types the given commands.</summary>
+    /// once it listens and its first frames, where the round clock stands at zero, have run), or
+    /// another client that types the given commands.</summary>
     public static Process Example(string args, params string[] commands)
     {
         ProcessStartInfo info = new ProcessStartInfo("dotnet", "\"" + Path.Combine(AppContext.BaseDirectory, "example.dll") + "\" " + args)
@@ -141,7 +142,7 @@ static class Host
             try
             {
                 new TcpClient("127.0.0.1", 7777).Close();
-                return p;
+                break;
             }
             catch (SocketException)
             {

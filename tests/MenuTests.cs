@@ -14,6 +14,7 @@ public class MenuTests
     public void StartLogsInShowsTheMessageOncePlaysMusicAndDropsCards()
     {
         Host.Start("MainMenu");
+        Assert.Equal(15, Object.FindObjectsOfType<FallingCard>().Length);
         Host.Until(() => LoggedIn() && Host.Open("MessagePanel"));
         string name = PlayerPrefs.GetString("name");
         Assert.Matches("^Player[0-9]{3}$", name);
@@ -25,7 +26,6 @@ public class MenuTests
         Assert.Equal("Menu Music", Music().clip.name);
 
         FallingCard[] cards = Object.FindObjectsOfType<FallingCard>();
-        Assert.True(cards.Length >= 15);
         cards[0].transform.position = new Vector3(0, 20, 0);
         cards[1].transform.position = new Vector3(0, -20, 0);
         Host.Run("show");

@@ -10,7 +10,14 @@ using Xunit;
 /// <summary>A client in this process against the dedicated server, a process of the example.</summary>
 public class OnlineTests : IDisposable
 {
-    Process server = Host.Example("--server --fps 600");
+    Process server;
+
+    public OnlineTests()
+    {
+        // A tutorial's host left by an earlier test would hold the server's port.
+        Engine.Reset();
+        server = Host.Example("--server --fps 600");
+    }
 
     public void Dispose()
     {
