@@ -411,13 +411,13 @@ public class Board : MonoBehaviour
                     hand.Add(sortedByValue[i].card);
                     
                 }
-                Hands hand2 = HandEvaluator.EvaluateHand(hand);
-                points += baseAwards[(int)hand2];
+                Hands matchedHand = HandEvaluator.EvaluateHand(hand);
+                points += baseAwards[(int)matchedHand];
                 Debug.Log(points);
                 
                 pointsLabel.text = points.ToString();
 
-                lastHandLabel.DisplayMatch(hand2, baseAwards[(int)hand2]);
+                lastHandLabel.DisplayMatch(matchedHand, baseAwards[(int)matchedHand]);
 
                 // Draws the refill in pick order; a drawn card can be null once the deck is used
                 // up, which leaves that spot empty.
@@ -439,7 +439,7 @@ public class Board : MonoBehaviour
                 }
                 if (isTutorial)
                 {
-                    tutorial.SelectedHand(hand2);
+                    tutorial.SelectedHand(matchedHand);
                 }
             }
             else if (selectedCards.Count > 1)
