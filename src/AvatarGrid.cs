@@ -52,8 +52,7 @@ public class AvatarGrid : MonoBehaviour
         int currentIndex = 0;
         
 
-        int avatar = 0;
-        avatar = PlayerPrefs.GetInt("Avatar");
+        int avatar = PlayerPrefs.GetInt("Avatar");
 
         unlocked = string.Empty;
         if (PlayerPrefs.GetString("Unlocked") != string.Empty)

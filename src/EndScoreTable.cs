@@ -38,8 +38,6 @@ public class EndScoreTable : MonoBehaviour
     public Button joinBtn;
     public GameObject firstJoin;
 
-    private float test;
-
     //Level | Extra EXP for next level
     //0 | 0 - 2000
     //1 | 2001 - 5000
@@ -97,8 +95,7 @@ public class EndScoreTable : MonoBehaviour
     /// </summary>
     internal void AdFinished()
     {
-        test = ng.scoreTimer;
-        if(test <= 3)
+        if(ng.scoreTimer <= 3)
         {
             canClose = false;
             ShowJoinBtn();
@@ -258,8 +255,7 @@ public class EndScoreTable : MonoBehaviour
         levelLbl.text = "Level " + (playerLevel + 1);
 
         xpLbl.text = "" + (currentXP - lastTreshold) + "/" + (maxXptillLvlUp - lastTreshold);
-        float val = ((float)(currentXP - lastTreshold) / (float)(maxXptillLvlUp - lastTreshold));
-        xpBar.value = val;
+        xpBar.value = (float)(currentXP - lastTreshold) / (maxXptillLvlUp - lastTreshold);
 
         // Each level crossed starts its own bar animation, spaced two seconds apart (delays 1, 3,
         // 5...). The final segment is animated only below the cap.
@@ -300,7 +296,6 @@ public class EndScoreTable : MonoBehaviour
         yield return new WaitForSeconds(delay);
         Debug.Log(exp + " " + newxp + " " + level + " " + tresh);
         int animatedXP = exp;
-        float val = 0f;
         while (animatedXP < newxp && animatedXP < tresh)
         {
             // Example: a gain of 600 moves 20 per frame; a gain under 30 moves 1 per frame.
@@ -313,8 +308,7 @@ public class EndScoreTable : MonoBehaviour
             if (animatedXP > tresh)
                 animatedXP = tresh;
             xpLbl.text = "" + (animatedXP - lastTresh) + "/" + (tresh - lastTresh);
-            val = ((float)(animatedXP - lastTresh) / (float)(tresh - lastTresh));
-            xpBar.value = val;
+            xpBar.value = (float)(animatedXP - lastTresh) / (tresh - lastTresh);
             yield return new WaitForSeconds(0.0166f);
         }
         if(newxp >= tresh && level <= 29)
@@ -361,7 +355,6 @@ public class EndScoreTable : MonoBehaviour
     {
         yield return new WaitForSeconds(delay);
         int animatedXP = exp;
-        float val = 0f;
         while(animatedXP < newxp && animatedXP < tresh)
         {
             animatedXP += (int)((newxp - exp) / 60f);
@@ -370,8 +363,7 @@ public class EndScoreTable : MonoBehaviour
             if(animatedXP > tresh)
                 animatedXP = tresh;
             xpLbl.text = "" + (animatedXP - lastTresh) + "/" + (tresh - lastTresh);
-            val = ((float)(animatedXP-lastTresh) / (float)(tresh - lastTresh));
-            xpBar.value = val;
+            xpBar.value = (float)(animatedXP-lastTresh) / (tresh - lastTresh);
             yield return new WaitForSeconds(0.033f);
         }
         if(newxp >= tresh)

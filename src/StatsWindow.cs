@@ -56,8 +56,7 @@ public class StatsWindow : MonoBehaviour {
             }
             levelLbl.text = "Level " + (lvl + 1);
             xpLbl.text = (exp - oldTresh) + "/" + (newTresh - oldTresh);
-            float barVal = (exp - oldTresh) / (float)(newTresh - oldTresh);
-            xpBar.value = barVal;
+            xpBar.value = (exp - oldTresh) / (float)(newTresh - oldTresh);
         }
     }
     IEnumerator LoadResults()

@@ -60,7 +60,7 @@ public class TimerScript : MonoBehaviour {
         {
             if (timenow != inttime)
             {
-                timerLabel.text = ((int)time).ToString();
+                timerLabel.text = timenow.ToString();
                 // The fast tick plays only at the exact second the count reaches 60 or 30, and not
                 // while the end scoreboard or first-join window covers the board.
                 if (timenow == 60 || timenow == 30)
