@@ -362,10 +362,8 @@ public class Board : MonoBehaviour
             
         }
 
-        bool pressed = false;
-        bool up = false;
-        pressed = Input.touchCount > 0 && Input.GetTouch(0).phase == TouchPhase.Began;
-        up = Input.touchCount > 0 && Input.GetTouch(0).phase == TouchPhase.Ended;
+        bool pressed = Input.touchCount > 0 && Input.GetTouch(0).phase == TouchPhase.Began;
+        bool up = Input.touchCount > 0 && Input.GetTouch(0).phase == TouchPhase.Ended;
 
         // A touch starts a drag only when no overlay is open; a drag already running still ends on
         // release.

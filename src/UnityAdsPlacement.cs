@@ -29,8 +29,7 @@ public class UnityAdsPlacement : MonoBehaviour
         {
             yield return null;
         }
-        ShowAdPlacementContent ad = null;
-        ad = Monetization.GetPlacementContent(placementId) as ShowAdPlacementContent;
+        ShowAdPlacementContent ad = Monetization.GetPlacementContent(placementId) as ShowAdPlacementContent;
         if (ad != null)
         {
             adShowing = true;
